@@ -59,6 +59,7 @@ namespace Cytator.BluetoothTelephony.Net
 
         public void Stop()
         {
+            server.Dispose();
         }
 
         private void OnMessage(string message)
