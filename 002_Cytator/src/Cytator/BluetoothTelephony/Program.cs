@@ -20,6 +20,7 @@ namespace Cytator.BluetoothTelephony
         [STAThread]
         static void Main()
         {
+            Costura.AssemblyLoader.Attach();
             try
             {
                 StartApp();
