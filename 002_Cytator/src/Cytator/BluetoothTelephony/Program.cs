@@ -27,10 +27,9 @@ namespace Cytator.BluetoothTelephony
             }
             catch (ConfigurationException cEx)
             {
-                // Assumes the settings exception wraps another ConfigurationException that carries
-                // the file name; a different inner exception would throw here, outside this
-                // handler.
-                string configFilePath = ((ConfigurationException)cEx.InnerException).Filename;
+                // .NET wraps the exception that carries the file name in another; Mono throws that
+                // one itself.
+                string configFilePath = ((cEx.InnerException as ConfigurationException) ?? cEx).Filename;
                 try
                 {
                     // Deleting the broken settings file lets the next start load default settings.
