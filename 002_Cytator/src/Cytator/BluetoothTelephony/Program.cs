@@ -117,8 +117,10 @@ namespace Cytator.BluetoothTelephony
                     // continue in that case.
                     System.Diagnostics.Process prevInstance = System.Diagnostics.Process.GetProcessById(restartprevPIDValue);
                     // Blocks until the old instance ends, so the two copies never run side by
-                    // side.
-                    prevInstance.WaitForExit();
+                    // side. Polled, as Mono's WaitForExit returns at once for a process it did not
+                    // start.
+                    while (!prevInstance.HasExited)
+                        Thread.Sleep(100);
                 }
                 catch (Exception) { }
             }
