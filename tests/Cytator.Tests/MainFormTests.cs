@@ -80,6 +80,10 @@ namespace Cytator.Tests
             var page = AppFixture.ConnectPage(received);
             app.Phone.Type("+79001112233");
             AppFixture.WaitFor(() => { lock (received) return received.Any(m => m.Contains("\"phoneNumber\":\"+79001112233\"")); }, "call on the page");
+
+            // Two calls sent at once reach the program in one read.
+            app.Phone.Type("+79002220000\n+79003330000");
+            AppFixture.WaitFor(() => { lock (received) return received.Any(m => m.Contains("\"phoneNumber\":\"+79003330000\"")); }, "second of two calls on the page");
             page.Close();
         }
 

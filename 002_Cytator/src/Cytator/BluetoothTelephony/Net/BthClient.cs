@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -399,18 +400,14 @@ namespace Cytator.BluetoothTelephony.Net
                 if (bytes > 0)
                 {
                     // Each byte is taken as one character, so only single-byte ASCII JSON is read
-                    // correctly.
-                    foreach (byte code in data)
+                    // correctly. Only the bytes this read returned are taken.
+                    for (int i = 0; i < bytes; i++)
                     {
-                        char c = (char)code;
+                        char c = (char)data[i];
                         if (c == 0)
                             break;
 
                         jsonString += c;
-                        // Stops at the first '}' in each chunk, so a message is assumed to be a
-                        // single flat JSON object.
-                        if (c == '}')
-                            break;
                     }
                 }
             }
@@ -418,10 +415,11 @@ namespace Cytator.BluetoothTelephony.Net
 
             Logger.WriteInfo(currentLogSource, "Message: " + jsonString);
 
-            // Empty reads produce no command.
-            if (jsonString.Length > 0)
+            // A message is a single flat JSON object, ending at its first '}'; one read may hold
+            // several. Empty reads produce no command.
+            foreach (Match message in Regex.Matches(jsonString, @"\{[^}]*\}"))
             {
-                CommandBase command = CommandProcessor.GetCommandFromJson(jsonString);
+                CommandBase command = CommandProcessor.GetCommandFromJson(message.Value);
                 commandProcessor.ProcessCommand(command);
             }
         }
