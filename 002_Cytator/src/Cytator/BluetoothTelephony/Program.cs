@@ -123,6 +123,10 @@ namespace Cytator.BluetoothTelephony
                         Thread.Sleep(100);
                 }
                 catch (Exception) { }
+                // Takes over the mutex the previous instance held, so that later starts find this
+                // copy running.
+                try { singleInstanceMutex.WaitOne(TimeSpan.Zero, true); }
+                catch (AbandonedMutexException) { }
             }
             else
             {
