@@ -116,6 +116,7 @@ namespace Cytator.BluetoothTelephony.Net
                 return;
             }
 
+            localClient?.Close();
             localClient = new BluetoothClient();
             localClient.InquiryLength = new TimeSpan(0, 0, 3);
 
