@@ -18,10 +18,10 @@ namespace Cytator.BluetoothTelephony.BL
         {
             switch (command)
             {
-                case "ping": return new PingCommand();
+                case TelephonyCommands.PING: return new PingCommand();
                 // data must be non-null UTF-8 bytes holding the phone number; a null array throws
                 // here.
-                case "make_phone_call": return new MakeCallCommand(Encoding.UTF8.GetString(data));
+                case TelephonyCommands.MAKE_PHONE_CALL: return new MakeCallCommand(Encoding.UTF8.GetString(data));
                 default:
                     // Any name other than the two above throws rather than returning a default.
                     throw new NotImplementedException("CommandBuilder can not build a command for command name '" + command + "'.");

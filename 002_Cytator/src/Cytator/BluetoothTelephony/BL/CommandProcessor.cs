@@ -33,7 +33,7 @@ namespace Cytator.BluetoothTelephony.BL
             
             switch(command.command)
             {
-                case "incomming_call":
+                case TelephonyCommands.INCOMMING_CALL:
                     // Rebuilds the typed command from the base fields so phoneNumber is read from
                     // data rather than from the empty constructor argument.
                     var incomming_call_command = new IncommingCallCommand("") {
@@ -45,16 +45,16 @@ namespace Cytator.BluetoothTelephony.BL
                     Logger.WriteInfo("CommandProcessor", "Incomming call from '" + incomming_call_command.phoneNumber + "'");
                     this.SendIncommingCallInfoToWebsocket(incomming_call_command);
                     break;
-                case "file_send":
+                case TelephonyCommands.FILE_SEND:
                     // Both this and unknown names throw, so callers must catch or the message
                     // handler faults.
                     throw new Exception("The command \"" + command.command + "\" not implemented yet.");
-                case "pong":
+                case TelephonyCommands.PONG:
                     Logger.WriteInfo("CommandProcessor", "Ping OK.");
                     // Completes the ping round trip started by the phone client.
                     BthClient.GetInstance().NotifyPingOk();
                     break;
-                case "make_phone_call":
+                case TelephonyCommands.MAKE_PHONE_CALL:
                     var make_phone_call_command = new MakeCallCommand("") {
                         command = command.command,
                         deviceAddress = command.deviceAddress,
@@ -87,7 +87,7 @@ namespace Cytator.BluetoothTelephony.BL
         {
             var basicCommand = CommandBase.ReadFromJsonString(message);
 
-            if (basicCommand.command == "make_phone_call")
+            if (basicCommand.command == TelephonyCommands.MAKE_PHONE_CALL)
             {
                 basicCommand = MakeCallCommand.ReadFromJsonString(message);
             }
