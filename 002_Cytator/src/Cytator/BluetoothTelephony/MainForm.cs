@@ -53,7 +53,7 @@ namespace Cytator.BluetoothTelephony
             ShowStatus();
 
             var websocketServer = WebsocketServer.GetInstance();
-            websocketServer.OnClientConnect = () => OnUiThread(() => websocketStatusPictureBox.Image = Resources.serverСonnected);
+            websocketServer.OnClientConnect = () => OnUiThread(() => websocketStatusPictureBox.Image = Resources.serverConnected);
             websocketServer.OnClientDisconnect = () => OnUiThread(() => websocketStatusPictureBox.Image = Resources.serverDisconnected);
             websocketServer.OnMessageReceived = message => OnUiThread(() => ProcessWebsocketMessage(message));
             websocketServer.Start();

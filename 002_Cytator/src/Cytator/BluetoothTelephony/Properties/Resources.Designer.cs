@@ -80,9 +80,9 @@ namespace Cytator.BluetoothTelephony.Properties {
         /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
-        internal static System.Drawing.Bitmap serverСonnected {
+        internal static System.Drawing.Bitmap serverConnected {
             get {
-                object obj = ResourceManager.GetObject("serverСonnected", resourceCulture);
+                object obj = ResourceManager.GetObject("serverConnected", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
