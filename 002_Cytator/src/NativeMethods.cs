@@ -19,7 +19,7 @@ internal class NativeMethods
 
     #endregion
 
-    #region C and D
+    #region Methods
 
     [DllImport("user32")]
     public static extern bool SendMessage(System.IntPtr hwnd, int msg, System.IntPtr wparam, System.IntPtr lparam);
