@@ -87,10 +87,10 @@ namespace Costura
 			var executingAssembly = Assembly.GetExecutingAssembly();
 			if (fullname.EndsWith(".compressed"))
 			{
-				// Despite the variable name, the data is raw deflate and is inflated fully into
-				// memory before the resource stream closes.
-				using (var gzipStream = executingAssembly.GetManifestResourceStream(fullname))
-				using (var deflateStream = new DeflateStream(gzipStream, CompressionMode.Decompress))
+				// The data is raw deflate and is inflated fully into memory before the resource
+				// stream closes.
+				using (var resourceStream = executingAssembly.GetManifestResourceStream(fullname))
+				using (var deflateStream = new DeflateStream(resourceStream, CompressionMode.Decompress))
 				{
 					var memoryStream = new MemoryStream();
 					CopyTo(deflateStream, memoryStream);
