@@ -70,7 +70,7 @@ namespace Cytator.BluetoothTelephony.BL
         private void SendIncommingCallInfoToWebsocket(IncommingCallCommand command)
         {
             var jsonMessage = JsonConvert.SerializeObject(command);
-            WebsocketServer.GetInstance().SendMessageToAll(jsonMessage);
+            WebsocketServer.GetInstance().SendMessageToClient(jsonMessage);
         }
 
         private void MakeCall(MakeCallCommand command)

@@ -91,10 +91,10 @@ namespace Cytator.BluetoothTelephony.Net
         }
         
         /// <summary>
-        /// Despite the name, this sends to the single most recent connection only; with no client
-        /// yet it logs and drops the message.
+        /// Sends to the single most recent connection only; with no client yet it logs and drops
+        /// the message.
         /// </summary>
-        public void SendMessageToAll(string message)
+        public void SendMessageToClient(string message)
         {
             if (this.socket != null)
             {
