@@ -78,7 +78,7 @@ namespace Cytator.BluetoothTelephony
         {
             WindowStateParameters previousSessionWindowState = null;
             var args = Environment.GetCommandLineArgs();
-            bool tryToReconnect = false;
+            bool isRestart = false;
             string restartprevPID = "";
             int restartprevPIDValue = 0;
 
@@ -95,10 +95,10 @@ namespace Cytator.BluetoothTelephony
                     restartprevPID = args[i + 1];
                     try
                     {
-                        // A non-numeric id leaves tryToReconnect false, so the normal
+                        // A non-numeric id leaves isRestart false, so the normal
                         // single-instance check applies.
                         restartprevPIDValue = Convert.ToInt32(restartprevPID);
-                        tryToReconnect = true;
+                        isRestart = true;
                         // A restarted copy reopens at the window position saved by the previous
                         // session.
                         previousSessionWindowState = GetSavedWindowState();
@@ -107,7 +107,7 @@ namespace Cytator.BluetoothTelephony
                     break;
                 }
             }
-            if (tryToReconnect)
+            if (isRestart)
             {
                 canWork = true;
                 //Wait for  previous instance close, than open App.
