@@ -16,11 +16,10 @@ namespace Cytator.BluetoothTelephony
                 // Relative path, so the file lands in the current working directory and is
                 // appended to.
                 StreamWriter sw = new StreamWriter("otmechalka.pc.bluetooth.log.txt", true);
-                DateTime currentTime = DateTime.Now;
 
                 // Only the stack trace is appended, not the exception message, so callers put the
                 // message in the text themselves.
-                sw.WriteLine(currentTime.ToString() + " :: " + message + (error != null ? error.StackTrace : ""));
+                sw.WriteLine(DateTime.Now.ToString() + " :: " + message + (error != null ? error.StackTrace : ""));
                 sw.Close();
             }
             catch (Exception) { }
